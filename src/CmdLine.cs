@@ -37,6 +37,7 @@ internal static class CmdLine
                 case "cmd": eng.CommandCmd = v; break;
                 case "txtsfile": eng.Src = v; break;
                 case "txtdfile": eng.Dst = v; break;
+                case "serverurl": ServerAuth.ServerUrl = v; break;
                 // Checkboxes accept "1" or "-1" as checked, the VB True value. Any other value
                 // clears them.
                 case "chksplitdate": o.SplitDate = v == "1" || v == "-1"; break;

@@ -1,0 +1,6 @@
+namespace BeldaNor;
+
+// SKELETON: the main window issue fills it.
+internal sealed class FrmDad : Form
+{
+}
