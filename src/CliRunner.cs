@@ -117,7 +117,7 @@ internal static class CliRunner
         string msgs = eng.ConvertSelected();
         dd(msgs);
         CmdLine.SaveRegistry(eng);
-        // Success is detected by the character 完 in the engine's messages.
-        return msgs.Contains('完') ? 0 : 5;
+        // Success is detected by UiText.ConvertDone in the engine's messages (DecryptFail holds 完 too).
+        return msgs.Contains(UiText.ConvertDone) ? 0 : 5;
     }
 }

@@ -279,7 +279,7 @@ internal static class VbMd5
             FF(ref a, b, c, d, x[0], 7, 0xD76AA478);
             FF(ref d, a, b, c, x[1], 12, 0xE8C7B756);
             FF(ref c, d, a, b, x[2], 17, 0x242070DB);
-            FF(ref b, c, d, a, x[3], 22, 0xFFFE6876);
+            FF(ref b, c, d, a, x[3], 22, 0xC1BDCEEE);
             FF(ref a, b, c, d, x[4], 7, 0xF57C0FAF);
             FF(ref d, a, b, c, x[5], 12, 0x4787C62A);
             FF(ref c, d, a, b, x[6], 17, 0xA8304613);
@@ -317,8 +317,8 @@ internal static class VbMd5
             HH(ref c, d, a, b, x[7], 16, 0xF6BB4B60);
             HH(ref b, c, d, a, x[10], 23, 0xBEBFBC70);
             HH(ref a, b, c, d, x[13], 4, 0x289B7EC6);
-            HH(ref d, a, b, c, x[0], 11, 0xFFFA877C);
-            HH(ref c, d, a, b, x[3], 16, 0xFFF80905);
+            HH(ref d, a, b, c, x[0], 11, 0xEAA127FA);
+            HH(ref c, d, a, b, x[3], 16, 0xD4EF3085);
             HH(ref b, c, d, a, x[6], 23, 0x04881D05);
             HH(ref a, b, c, d, x[9], 4, 0xD9D4D039);
             HH(ref d, a, b, c, x[12], 11, 0xE6DB99E5);

@@ -84,6 +84,7 @@ internal static class TestData
     public static ServerSession Session(int stt, string more = "") => new()
     {
         Ok = true,
+        Expired = "20991231",
         DecryptedPlain = "sky=" + Sky + ",stt=" + stt + ",scs=*,sdd1=19900101,sdy=20991231,exp=20991231" + more
     };
 
