@@ -72,8 +72,9 @@ sealed class QianlongWriter : IBarWriter
             {
                 var year = (dt.Year - 1990).ToString();
                 // Joins the year offset from 1990 with MMddHHmm, so 2024-03-05 09:35 becomes 34
-                // followed by 03050935, which is 3403050935 and does not fit in an int.
-                rec.Date = int.Parse(year + timeStr[4..]);
+                // followed by 03050935, which is 3403050935: past the int range, so its 32 bits are
+                // stored as they are (an unsigned value).
+                rec.Date = (int)long.Parse(year + timeStr[4..]);
             }
             var am = b.Money / 100f;
             // Amount is stored in units of 100 of Money; anything above int range is written as 0

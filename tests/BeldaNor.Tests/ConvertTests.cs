@@ -84,6 +84,9 @@ public class ConvertTests
         Assert.Equal((9 * 60 + 40, 11f, 10000), (BitConverter.ToInt16(tdx, 34), BitConverter.ToSingle(tdx, 48), BitConverter.ToInt32(tdx, 56)));
         var ql = File.ReadAllBytes(Path.Combine(Out(2), "QLDATA", "history", "SHASE", "nmn", "600000.nmn"));
         Assert.Equal((80, 11000), (ql.Length, BitConverter.ToInt32(ql, 56)));
+        // The old 钱龙 date: year - 1990, then MMddHHmm, past the int range.
+        Assert.Equal(UiText.ConvertDone, Eng.Run(root, 1, $"txtSFile={src},txtDFile={root}/old,mFormatInx=2,mNewQL=0,mnuOptInsertEnd=0"));
+        Assert.Equal(3401020940u, BitConverter.ToUInt32(File.ReadAllBytes(Path.Combine(root, "old", "QLDATA", "history", "SHASE", "nmn", "600000.nmn")), 40));
         Assert.Equal("2024-01-02,09:35,10.00,11.00,9.00,10.50,100,1000\r\n2024-01-02,09:40,10.50,12.00,10.00,11.00,100,1000\r\n",
             Gbk.ReadFile(Path.Combine(Out(3), "SH600000.txt")));
     }
