@@ -114,7 +114,17 @@ internal static class CliRunner
 
         eng.SetNote(dd);
         dd("convert FormatIndex=" + eng.FormatIndex + " txt=" + eng.FormatIndexTxt);
-        string msgs = eng.ConvertSelected();
+        string msgs;
+        try
+        {
+            msgs = eng.ConvertSelected();
+        }
+        catch (Exception e) when (e is IOException or UnauthorizedAccessException)
+        {
+            // A writer that cannot save a symbol stops the conversion with the system's message.
+            msgs = e.Message;
+        }
+
         dd(msgs);
         CmdLine.SaveRegistry(eng);
         // Success is detected by UiText.ConvertDone in the engine's messages (DecryptFail holds 完 too).

@@ -31,9 +31,9 @@ internal static class CmdLine
                 case "mbooldaycheckedhigh": o.DayCheckedHigh = VbCompat.CBool(v); break;
                 case "mbooldaycheckedlow": o.DayCheckedLow = VbCompat.CBool(v); break;
                 case "mbooldaycheckednodaydel": o.DayCheckedNoDayDel = VbCompat.CBool(v); break;
-                // The path always ends with a backslash, so callers can append file names
-                // directly.
-                case "mupdatedatabydaypath": o.UpdateDataByDayPath = v.EndsWith('\\') ? v : v + "\\"; break;
+                // A path that is given always ends with a backslash, so callers can append file
+                // names directly; an empty one stays empty.
+                case "mupdatedatabydaypath": o.UpdateDataByDayPath = v.Length == 0 || v.EndsWith('\\') ? v : v + "\\"; break;
                 case "cmd": eng.CommandCmd = v; break;
                 case "txtsfile": eng.Src = v; break;
                 case "txtdfile": eng.Dst = v; break;

@@ -99,7 +99,7 @@ internal sealed class ConvertEngine
         return Directory.Exists(path) ? Directory.GetFiles(path, "*.wdz").OrderBy(f => f, StringComparer.Ordinal).ToList() : [];
     }
 
-    /// <summary>Converts SelectedFiles into Dst; returns UiText.ConvertDone, or the message that stopped it.</summary>
+    /// <summary>Converts SelectedFiles into Dst; returns UiText.ConvertDone, or the message that stopped it. A file the writer cannot save throws.</summary>
     public string ConvertSelected()
     {
         _abort = false;

@@ -137,13 +137,9 @@ sealed class QianlongWriter : IBarWriter
         var dir = Path.Combine(_destDir, "QLDATA", "history", sub, "nmn");
         var nm = _symbol[2..] + ".nmn";
         var path = Path.Combine(dir, nm);
-        try
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-            // Append mode means running twice adds the same bars again to an existing .nmn file.
-            using var fs = new FileStream(path, FileMode.Append, FileAccess.Write);
-            fs.Write(bytes);
-        }
-        catch { /* ignored */ }
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        // Append mode means running twice adds the same bars again to an existing .nmn file.
+        using var fs = new FileStream(path, FileMode.Append, FileAccess.Write);
+        fs.Write(bytes);
     }
 }

@@ -29,6 +29,7 @@ internal sealed class SplitAdjust
                      NamedMap errSplits)
     {
         _rows.Clear();
+        _sym = "";
         // Accepts both CRLF and LF line endings. Blank lines and lines with fewer than six fields
         // are skipped.
         foreach (string line in text.Split(["\r\n", "\n"], StringSplitOptions.None))
@@ -134,8 +135,8 @@ internal sealed class SplitAdjust
             return;
         }
 
-        // Today's date and the symbol's row span are cached until the symbol changes, so bars
-        // should arrive grouped by symbol.
+        // Today's date and the symbol's row span are cached until the symbol changes or Load runs
+        // again, so bars should arrive grouped by symbol.
         if (_sym != symbol)
         {
             _today = int.Parse(DateTime.Now.ToString("yyyyMMdd"));

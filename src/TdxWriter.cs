@@ -107,25 +107,21 @@ internal sealed class TdxWriter : IBarWriter
             var kind = _minFlag == 2 ? "minline" : "fzline";
             var ext = _minFlag == 2 ? ".lc1" : ".lc5";
             var path = Path.Combine(_destDir, "vipdoc", mkt, kind, sym + ext);
-            try
+            Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+            using var fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+            fs.Seek(0, SeekOrigin.End);
+            fs.Write(bytes, 0, bytes.Length);
+            var sz = fs.Length;
+            // With Tdx25 on, only the newest 921600 bytes, which is 28800 records, are kept.
+            // The stream is closed before the file is rewritten.
+            if (_opt.Tdx25 && sz > 921600)
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-                using var fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite);
-                fs.Seek(0, SeekOrigin.End);
-                fs.Write(bytes, 0, bytes.Length);
-                var sz = fs.Length;
-                // With Tdx25 on, only the newest 921600 bytes, which is 28800 records, are kept.
-                // The stream is closed before the file is rewritten.
-                if (_opt.Tdx25 && sz > 921600)
-                {
-                    fs.Seek(sz - 921600, SeekOrigin.Begin);
-                    var keep = new byte[921600];
-                    fs.ReadExactly(keep);
-                    fs.Dispose();
-                    File.WriteAllBytes(path, keep);
-                }
+                fs.Seek(sz - 921600, SeekOrigin.Begin);
+                var keep = new byte[921600];
+                fs.ReadExactly(keep);
+                fs.Dispose();
+                File.WriteAllBytes(path, keep);
             }
-            catch { }
         }
     }
 

@@ -150,8 +150,9 @@ internal sealed class WddDecoder
                         v.Low = BitConverter.ToSingle(src, i);
                         i += 4;
                         // low is kept as an integer so the byte offsets and the packed money below
-                        // are based on the same scale.
-                        low = (int)(v.Low * rate);
+                        // are based on the same scale; it is rounded, as float error may leave it just
+                        // below the integer.
+                        low = (int)Math.Round(v.Low * rate);
                     }
                     if (i + 3 > j) break;
                     v.Open = (low + src[i]) / (float)rate; i++;

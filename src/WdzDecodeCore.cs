@@ -48,7 +48,7 @@ internal static class WdzFile
         var payLen = len - 4;
         // A block that is cut short still reports the next position and original size, but its
         // payload is empty.
-        if (payLen < 0 || pos + 8 + payLen > file.Length)
+        if (payLen < 0 || payLen > file.Length - pos - 8)
             return new WdzBlock(pos1 + len + 4, orig, Array.Empty<byte>());
         var p = new byte[payLen];
         Buffer.BlockCopy(file, pos + 8, p, 0, payLen);

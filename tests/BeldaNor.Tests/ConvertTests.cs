@@ -125,6 +125,11 @@ public class ConvertTests
         Assert.Equal(UiText.SrcFileMissing, Run("", 15, "", e => e.SelectedFiles.Add(Path.Combine(dir, "none.wdz"))));
         Assert.Equal(UiText.NeedLogin, Run(daily, 15, "", e => e.Server = null));
         Assert.Equal(UiText.NeedLogin, Run(daily, 15, "", e => e.Server!.Expired = "20200101"));
+        // A destination under a plain file can't be written: the error reaches the caller.
+        var file = Path.Combine(root, "file");
+        File.WriteAllText(file, "");
+        Assert.ThrowsAny<IOException>(() => Run(daily, 15, $"txtDFile={file}/o.dad"));
+        Assert.ThrowsAny<IOException>(() => Run(minute, 15, $"txtDFile={file},mFormatInx=2"));
     }
 
     [Fact]

@@ -47,6 +47,18 @@ public class OptionTests
     }
 
     [Fact]
+    public void Reloaded_split_rows_adjust_the_same_symbol_by_its_own_rows()
+    {
+        var split = new SplitAdjust();
+        float o = 20, h = 20, l = 20, c = 20;
+        split.Load("SH600000,20240103,1,0,0,0", "*", 19900101, 20991231, 0, 0, false, new NamedMap());
+        split.Apply("SH600000", true, 20240102, ref o, ref h, ref l, ref c);
+        split.Load("SH500000,20240103,3,0,0,0\nSH600000,20240103,1,0,0,0", "*", 19900101, 20991231, 0, 0, false, new NamedMap());
+        split.Apply("SH600000", true, 20240102, ref o, ref h, ref l, ref c);
+        Assert.Equal(5f, c);
+    }
+
+    [Fact]
     public void Insert_fills_missing_minute_bars_inside_the_sessions()
     {
         var root = Eng.Root();
