@@ -6,7 +6,7 @@ namespace BeldaNor;
 
 /// <summary>
 /// Converts the selected .wdz files into the format FormatIndex picks, applying the options in read
-/// order (DESIGN.md "Options"). The window and the command mode share it.
+/// order. The window and the command mode share it.
 /// </summary>
 internal sealed class ConvertEngine
 {
@@ -29,7 +29,7 @@ internal sealed class ConvertEngine
     /// <summary>Split rows of the last download, kept even when saving them failed.</summary>
     public string SplitsText = "";
 
-    // Side files next to the program (DESIGN.md "Side files").
+    // Side files next to the program.
     public string MarketsPath => Path.Combine(AppRoot, "wsMarkets.txt");
     public string ExDefDir => Path.Combine(AppRoot, "exDef");
     public string CodesPath => Path.Combine(AppRoot, "wsCodes.txt");

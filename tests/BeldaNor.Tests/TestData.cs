@@ -5,7 +5,7 @@ using System.Text;
 
 namespace BeldaNor.Tests;
 
-/// <summary>Builds small .wdz files by DESIGN.md's rules, and sessions with the rights a test sets.</summary>
+/// <summary>Builds small .wdz files by the format's rules, and sessions with the rights a test sets.</summary>
 internal static class TestData
 {
     public const string Sky = "TESTSKY";
