@@ -22,9 +22,9 @@ internal sealed class WddDecoder
     /// Only the first chunk carries the 36-byte header and gets the output preamble; later chunks
     /// start their records at offset 0 and reuse the rates already read.
     /// </summary>
-    public byte[] Decode(byte[] wdd, bool first, int fileLen, Func<string, bool> wantSymbol)
+    public byte[] Decode(byte[] src, bool first, int fileLen, Func<string, bool> wantSymbol)
     {
-        var ms = new MemoryStream(Math.Max(wdd.Length * 2, 4096));
+        var ms = new MemoryStream(Math.Max(src.Length * 2, 4096));
         if (first)
         {
             WriteInt(ms, 872159628);
@@ -32,19 +32,19 @@ internal sealed class WddDecoder
             WriteInt(ms, 0);
         }
 
-        int pos;
+        int i;
         if (first)
         {
             // A first chunk shorter than its header yields just the 12-byte preamble; a wrong
             // magic number yields an empty array.
-            if (wdd.Length < 36) return ms.ToArray();
-            if (BitConverter.ToInt32(wdd, 0) != -1315) return Array.Empty<byte>();
-            Version = BitConverter.ToInt32(wdd, 4);
-            Unknown = BitConverter.ToInt32(wdd, 32);
-            MinFlag = BitConverter.ToInt32(wdd, 12);
-            _rate1 = BitConverter.ToInt32(wdd, 20);
-            _rate2 = BitConverter.ToInt32(wdd, 24);
-            _rate3 = BitConverter.ToInt32(wdd, 28);
+            if (src.Length < 36) return ms.ToArray();
+            if (BitConverter.ToInt32(src, 0) != -1315) return Array.Empty<byte>();
+            Version = BitConverter.ToInt32(src, 4);
+            Unknown = BitConverter.ToInt32(src, 32);
+            MinFlag = BitConverter.ToInt32(src, 12);
+            _rate1 = BitConverter.ToInt32(src, 20);
+            _rate2 = BitConverter.ToInt32(src, 24);
+            _rate3 = BitConverter.ToInt32(src, 28);
             if (_rate1 == 0) _rate1 = 100;
             if (_rate2 == 0) _rate2 = 1000;
             if (_rate3 == 0) _rate3 = 10000;
@@ -55,13 +55,11 @@ internal sealed class WddDecoder
             ms.SetLength(0);
             ms.Write(head, 0, head.Length);
             WriteInt(ms, MinFlag);
-            pos = 36;
+            i = 36;
         }
-        else pos = 0;
+        else i = 0;
 
-        var src = wdd;
         int date = 0;
-        int i = pos;
         while (i + 32 <= src.Length)
         {
             // With version 256 and a file under 1,024,000 bytes, every symbol is kept and
@@ -101,11 +99,11 @@ internal sealed class WddDecoder
             while (i < j)
             {
                 if (i >= src.Length) break;
-                var dim = src[i++];
+                var flags = src[i++];
                 var v = new DadBar();
                 // A clear top bit means a full 4-byte date follows. A set bit means one byte of
                 // minutes added to the previous date, so a byte of 5 adds 300 seconds.
-                if ((dim & 0x80) == 0)
+                if ((flags & 0x80) == 0)
                 {
                     if (i + 4 > j) break;
                     date = BitConverter.ToInt32(src, i);
@@ -120,7 +118,7 @@ internal sealed class WddDecoder
                 v.Date = date;
                 // Bits 0x60 pick plain floats or a rate. With rate 100 and a 16-bit low of 1234,
                 // Low is 12.34, and an open offset of 6 makes Open 12.40.
-                var k = dim & 0x60;
+                var k = flags & 0x60;
                 int low = 0;
                 if (k == 0)
                 {
@@ -137,7 +135,7 @@ internal sealed class WddDecoder
                 else
                 {
                     int rate = k switch { 0x20 => _rate1, 0x40 => _rate2, _ => _rate3 };
-                    if ((dim & 1) == 1)
+                    if ((flags & 1) == 1)
                     {
                         if (i + 2 > j) break;
                         low = BitConverter.ToUInt16(src, i);
@@ -161,7 +159,7 @@ internal sealed class WddDecoder
                 }
 
                 // A value of 0x18 reads no volume bytes, so Volume stays at its default.
-                switch (dim & 0x18)
+                switch (flags & 0x18)
                 {
                     case 0:
                         // When the data runs short, the bar read so far is still written and the
@@ -181,7 +179,7 @@ internal sealed class WddDecoder
                         break;
                 }
 
-                if ((dim & 4) == 0)
+                if ((flags & 4) == 0)
                 {
                     if (i + 4 > j) goto next;
                     v.Money = BitConverter.ToSingle(src, i);
@@ -200,13 +198,13 @@ internal sealed class WddDecoder
                 // 16-bit value, which is skipped if fewer than 2 bytes are left.
                 if (_rate1 == 100)
                 {
-                    if ((dim & 2) == 0)
+                    if ((flags & 2) == 0)
                     {
                         if (i + 4 <= j) { v.OI = BitConverter.ToSingle(src, i); i += 4; }
                     }
                     else v.OI = 0;
                 }
-                else if ((dim & 2) == 0)
+                else if ((flags & 2) == 0)
                 {
                     if (i + 4 <= j) { v.OI = BitConverter.ToSingle(src, i); i += 4; }
                 }
