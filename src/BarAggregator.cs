@@ -1,6 +1,3 @@
-using System.Runtime.CompilerServices;
-using Microsoft.Win32;
-
 /* Resampler for the minute output.
  *
  * S holds the bar being aggregated. Every generated bar is passed to Feed(); it returns true when the bar
@@ -45,8 +42,8 @@ internal sealed class MinAggregator
             return true;
         }
 
-        int yyyymmdd = rDad.Date;
-        int hhmmss = rDad.Date % 86400;
+        int date = rDad.Date;
+        int timeOfDay = rDad.Date % 86400;
         _mt.GetOpenClose(symbol, rDad.Date);
         int[] open = _mt.Open;
         int[] close = _mt.Close;
@@ -59,87 +56,80 @@ internal sealed class MinAggregator
         {
             for (int i = 0; i < n; i++)
             {
-                if (hhmmss <= open[i] && hhmmss > open[i] - 600)
+                if (timeOfDay <= open[i] && timeOfDay > open[i] - 600)
                 {
-                    yyyymmdd = yyyymmdd - hhmmss + open[i] + 1;
+                    date = date - timeOfDay + open[i] + 1;
                 }
 
-                if (hhmmss >= close[i] && hhmmss < close[i] + 600)
+                if (timeOfDay >= close[i] && timeOfDay < close[i] + 600)
                 {
-                    yyyymmdd = yyyymmdd - hhmmss + close[i] - 1;
+                    date = date - timeOfDay + close[i] - 1;
                 }
             }
         }
-        else if (hhmmss <= open[0])
+        else if (timeOfDay <= open[0])
         {
-            yyyymmdd = yyyymmdd - hhmmss + open[0] + 1;
+            date = date - timeOfDay + open[0] + 1;
         }
-        else if (hhmmss >= close[n - 1])
+        else if (timeOfDay >= close[n - 1])
         {
-            yyyymmdd = yyyymmdd - hhmmss + close[n - 1] - 1;
+            date = date - timeOfDay + close[n - 1] - 1;
         }
         else
         {
             for (int i = 0; i < n - 1; i++)
             {
-                if (hhmmss == open[i + 1])
+                if (timeOfDay == open[i + 1])
                 {
-                    yyyymmdd = yyyymmdd - hhmmss + open[i + 1] + 1;
+                    date = date - timeOfDay + open[i + 1] + 1;
                 }
-                else if (hhmmss == close[i])
+                else if (timeOfDay == close[i])
                 {
-                    yyyymmdd = yyyymmdd - hhmmss + close[i] - 1;
+                    date = date - timeOfDay + close[i] - 1;
                 }
-                else if (hhmmss > close[i] && hhmmss < open[i + 1])
+                else if (timeOfDay > close[i] && timeOfDay < open[i + 1])
                 {
-                    yyyymmdd = yyyymmdd - hhmmss + open[i + 1] + 1;
+                    date = date - timeOfDay + open[i + 1] + 1;
                 }
             }
         }
 
-        int yyyymmdd0 = yyyymmdd;
-        int mod = yyyymmdd % vSecs;
-        if (mod > 0)
-        {
-            yyyymmdd -= mod;
-        }
-
-        int kind = 0;
-        hhmmss = yyyymmdd0 % 86400;
+        int periodEnd = 0;
+        timeOfDay = date % 86400;
         int span = 0;
         // The one-second step back makes a stamp that sits exactly on a period end count in the
         // period that ends there.
-        hhmmss--;
-        int dex = n;
+        timeOfDay--;
+        int session = n;
         for (int i = 0; i < n; i++)
         {
-            if (hhmmss >= open[i] && hhmmss < close[i])
+            if (timeOfDay >= open[i] && timeOfDay < close[i])
             {
                 // span is the trading seconds in the earlier sessions. Periods are counted across
                 // sessions as though the break did not exist.
-                int minDex = (hhmmss - open[i] + span) / vSecs;
-                kind = open[0] + (minDex * vSecs) + vSecs;
+                int period = (timeOfDay - open[i] + span) / vSecs;
+                periodEnd = open[0] + (period * vSecs) + vSecs;
                 // A period end that falls past a session close carries its excess into the next
                 // session. At the last close it is capped there.
                 for (int j = 0; j <= i; j++)
                 {
-                    if (kind <= close[j])
+                    if (periodEnd <= close[j])
                     {
                         continue;
                     }
 
                     if (j < n - 1)
                     {
-                        kind = kind - close[j] + open[j + 1];
+                        periodEnd = periodEnd - close[j] + open[j + 1];
                     }
                     else
                     {
-                        kind = close[n - 1];
+                        periodEnd = close[n - 1];
                     }
                 }
 
-                kind = yyyymmdd0 - (hhmmss + 1) + kind;
-                dex = i;
+                periodEnd = date - (timeOfDay + 1) + periodEnd;
+                session = i;
                 break;
             }
 
@@ -147,15 +137,15 @@ internal sealed class MinAggregator
         }
 
         // A time outside every session gets Date 0 and is dropped.
-        if (dex >= n)
+        if (session >= n)
         {
             rDad.Date = 0;
             return false;
         }
 
-        if (kind > 0)
+        if (periodEnd > 0)
         {
-            rDad.Date = kind;
+            rDad.Date = periodEnd;
         }
 
         if (_s.Date == 0)
@@ -228,11 +218,11 @@ internal sealed class WeekMonthAggregator
 
         // The stamp is cut to midnight, so intraday bars group by calendar day.
         rDad.Date -= rDad.Date % 86400;
-        DateTime now = VbCompat.FromTimeT(rDad.Date);
+        DateTime day = VbCompat.FromTimeT(rDad.Date);
         int newDate;
         if (week)
         {
-            DayOfWeek dw = now.DayOfWeek;
+            DayOfWeek dw = day.DayOfWeek;
             newDate = rDad.Date;
             if (dw == DayOfWeek.Saturday)
             {
@@ -249,8 +239,8 @@ internal sealed class WeekMonthAggregator
         }
         else
         {
-            int y = now.Year;
-            int m = now.Month;
+            int y = day.Year;
+            int m = day.Month;
             if (m == 12)
             {
                 y++;
