@@ -1,14 +1,9 @@
-using System.Text;
-using Microsoft.Win32;
-
 /*
  * Headless command mode: logs in, then downloads splits/blocks or converts the selected files
  * as given on the command line, writing progress to a log file next to the program.
  */
 
 namespace BeldaNor;
-
-#pragma warning disable CA1416
 
 internal static class CliRunner
 {
@@ -33,7 +28,7 @@ internal static class CliRunner
         {
         }
 
-        void dd(string s)
+        void Log(string s)
         {
             try
             {
@@ -46,51 +41,51 @@ internal static class CliRunner
             eng.Status = s;
         }
 
-        dd("login " + eng.UserName);
+        Log("login " + eng.UserName);
         (bool loginOk, string loginMsg, ServerSession server) = ServerAuth.Login(eng.UserName, eng.Password);
         eng.Server = server;
         if (!loginOk)
         {
-            dd("login failed: " + loginMsg);
+            Log("login failed: " + loginMsg);
             try
             {
                 // On login failure the raw reply is saved and its first 80 bytes are logged as hex
                 // and as GBK text.
                 byte[] body = server.RawBody ?? [];
                 File.WriteAllBytes(Path.Combine(appRoot, "beldaNor_login.bin"), body);
-                dd("http bytes=" + body.Length);
+                Log("http bytes=" + body.Length);
                 if (body.Length > 0)
                 {
                     int show = Math.Min(80, body.Length);
-                    dd("hex=" + Convert.ToHexString(body.AsSpan(0, show)));
-                    dd("text=" + Gbk.Enc.GetString(body, 0, show).Replace('\r', ' ').Replace('\n', ' '));
+                    Log("hex=" + Convert.ToHexString(body.AsSpan(0, show)));
+                    Log("text=" + Gbk.Enc.GetString(body, 0, show).Replace('\r', ' ').Replace('\n', ' '));
                 }
             }
             catch (Exception e)
             {
-                dd(e.Message);
+                Log(e.Message);
             }
 
             return 2;
         }
 
-        dd("login ok sky=[" + server.Get("sky") + "] scs=[" + server.Get("scs") + "] stt=[" +
+        Log("login ok sky=[" + server.Get("sky") + "] scs=[" + server.Get("scs") + "] stt=[" +
             server.Get("stt") + "] sdy=[" + server.Get("sdy") + "] sdd1=[" + server.Get("sdd1") +
             "] minlen=" + server.MinLen);
 
         if (string.Equals(eng.CommandCmd, "split_download", StringComparison.OrdinalIgnoreCase))
         {
-            eng.SetNote(dd);
-            (bool ok, string msg, _) = DataDownload.DownloadSplits(eng, dd, true);
-            dd(msg);
+            eng.SetNote(Log);
+            (bool ok, string msg, _) = DataDownload.DownloadSplits(eng, Log, true);
+            Log(msg);
             return ok ? 0 : 6;
         }
 
         if (string.Equals(eng.CommandCmd, "block_download", StringComparison.OrdinalIgnoreCase))
         {
-            eng.SetNote(dd);
-            (bool ok, string msg) = DataDownload.DownloadBlocks(eng, dd, true);
-            dd(msg);
+            eng.SetNote(Log);
+            (bool ok, string msg) = DataDownload.DownloadBlocks(eng, Log, true);
+            Log(msg);
             return ok ? 0 : 6;
         }
 
@@ -102,18 +97,18 @@ internal static class CliRunner
 
         if (eng.SelectedFiles.Count == 0)
         {
-            dd("source not found: " + eng.Src);
+            Log("source not found: " + eng.Src);
             return 3;
         }
 
         if (string.IsNullOrWhiteSpace(eng.Dst))
         {
-            dd("dest empty");
+            Log("dest empty");
             return 4;
         }
 
-        eng.SetNote(dd);
-        dd("convert FormatIndex=" + eng.FormatIndex + " txt=" + eng.FormatIndexTxt);
+        eng.SetNote(Log);
+        Log("convert FormatIndex=" + eng.FormatIndex + " txt=" + eng.FormatIndexTxt);
         string msgs;
         try
         {
@@ -125,7 +120,7 @@ internal static class CliRunner
             msgs = e.Message;
         }
 
-        dd(msgs);
+        Log(msgs);
         CmdLine.SaveRegistry(eng);
         // Success is detected by UiText.ConvertDone in the engine's messages (DecryptFail holds 完 too).
         return msgs.Contains(UiText.ConvertDone) ? 0 : 5;
