@@ -152,14 +152,12 @@ internal static class CmdLine
         eng.Dst = G("Desc", @"C:\new_gdzq_v6\");
         eng.UserName = G("M_USER_NAME", "meldezo.net");
         eng.Password = G("M_USER_PW", "1111");
-        int.TryParse(G("mFormatInx", "0"), out int fi);
-        eng.FormatIndex = fi;
+        int.TryParse(G("mFormatInx", "0"), out eng.FormatIndex);
         eng.Opt.CodeFilter = G("txtCode", "*");
         // Checkbox values are stored as "1" or "0", and "-1" is also accepted.
         eng.Opt.SplitDate = G("chkSplitDate", "0") == "1" || G("chkSplitDate", "0") == "-1";
         eng.Opt.SplitDateTip = G("chkSplitDate2", "");
-        int.TryParse(G("optSplit", "0"), out int os);
-        eng.Opt.SplitMode = os;
+        int.TryParse(G("optSplit", "0"), out eng.Opt.SplitMode);
         eng.Opt.DateFilter = G("chkDate", "0") == "1" || G("chkDate", "0") == "-1";
         eng.Opt.TdxNew = G("chkTDXNew", "0") == "1" || G("chkTDXNew", "0") == "-1";
         eng.Opt.MyStocks = G("chkMyStocks", "0") == "1" || G("chkMyStocks", "0") == "-1";
@@ -172,25 +170,18 @@ internal static class CmdLine
         eng.Opt.MultiMin = G("chkMultiMin", "0") == "1" || G("chkMultiMin", "0") == "-1";
         eng.Opt.MultiMinText = G("txtMultiMin", "15");
         // A missing or invalid file size falls back to 4096000, and so does a non-positive one.
-        int.TryParse(G("mOptFileSize", "4096000"), out int ofs);
-        eng.Opt.OptFileSize = ofs;
+        int.TryParse(G("mOptFileSize", "4096000"), out eng.Opt.OptFileSize);
         if (eng.Opt.OptFileSize <= 0)
         {
             eng.Opt.OptFileSize = 4096000;
         }
 
-        int.TryParse(G("mOptTimeAdj", "0"), out int tat);
-        eng.Opt.TimeAdjSecs = tat;
-        int.TryParse(G("mOptTimeAdjSave", "0"), out int tats);
-        eng.Opt.TimeAdjSaveSecs = tats;
-        float.TryParse(G("mOptPriceAdj", "1"), out float pa);
-        eng.Opt.PriceAdjMul = pa;
-        float.TryParse(G("mOptVolumeAdj", "1"), out float va);
-        eng.Opt.VolumeAdjMul = va;
-        float.TryParse(G("mOptAmountAdj", "1"), out float aa);
-        eng.Opt.AmountAdjMul = aa;
-        int.TryParse(G("mOptInsertSecs", "300"), out int isecs);
-        eng.Opt.InsertSecs = isecs;
+        int.TryParse(G("mOptTimeAdj", "0"), out eng.Opt.TimeAdjSecs);
+        int.TryParse(G("mOptTimeAdjSave", "0"), out eng.Opt.TimeAdjSaveSecs);
+        float.TryParse(G("mOptPriceAdj", "1"), out eng.Opt.PriceAdjMul);
+        float.TryParse(G("mOptVolumeAdj", "1"), out eng.Opt.VolumeAdjMul);
+        float.TryParse(G("mOptAmountAdj", "1"), out eng.Opt.AmountAdjMul);
+        int.TryParse(G("mOptInsertSecs", "300"), out eng.Opt.InsertSecs);
         eng.Opt.Insert = VbCompat.CBool(G("mnuOptInsert", "True"));
         eng.Opt.InsertEnd = VbCompat.CBool(G("mnuOptInsertEnd", "True"));
         eng.Opt.TimeAdj = VbCompat.CBool(G("mnuOptTimeAdj", "False"));
@@ -206,19 +197,15 @@ internal static class CmdLine
         eng.Opt.Day2Week = VbCompat.CBool(G("mnuOptDay2Week", "False"));
         eng.Opt.Day2Month = VbCompat.CBool(G("mnuOptDay2Month", "False"));
         eng.Opt.FilePreDeal = VbCompat.CBool(G("mnuOptFilePreDeal", "False"));
-        int.TryParse(G("mNewQL", "1"), out int nq);
-        eng.Opt.NewQl = nq;
-        int.TryParse(G("mNewTDX", "1"), out int nt);
-        eng.Opt.NewTdx = nt;
-        int.TryParse(G("mVarCounts", "20"), out int vc);
-        eng.Opt.VarCounts = vc;
+        int.TryParse(G("mNewQL", "1"), out eng.Opt.NewQl);
+        int.TryParse(G("mNewTDX", "1"), out eng.Opt.NewTdx);
+        int.TryParse(G("mVarCounts", "20"), out eng.Opt.VarCounts);
         if (eng.Opt.VarCounts <= 0)
         {
             eng.Opt.VarCounts = 20;
         }
 
-        int.TryParse(G("mForeColor", "12615680"), out int fc);
-        eng.Opt.ForeColor = fc;
+        int.TryParse(G("mForeColor", "12615680"), out eng.Opt.ForeColor);
         eng.Opt.Date0 = G("txtBDate0", "2000-01-01");
         eng.Opt.Date1 = G("txtBDate1", "2012-12-31");
         if (eng.FormatIndex > 4)
