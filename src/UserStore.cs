@@ -92,7 +92,7 @@ internal static class UserStore
     /// </summary>
     private static GuiSettings FromVbRegistry()
     {
-        string G(string hd, string he) => VbCompat.GetSetting(hd, he);
+        string G(string name, string def) => VbCompat.GetSetting(name, def);
         var s = new GuiSettings
         {
             Src = G("Src", @"C:\Temp"),
