@@ -21,9 +21,9 @@ sealed class QianlongWriter : IBarWriter
     private struct QlRec
     {
         public int Date, Open, High, Low, Close, Amount, Volume;
-        public long X1;
-        public long X2;
-        public int X3;
+        public long Reserved1;
+        public long Reserved2;
+        public int Reserved3;
     }
 
     public QianlongWriter(ConvertOptions opt, string dest, NamedMap codeChange)
@@ -47,9 +47,9 @@ sealed class QianlongWriter : IBarWriter
         {
             if (b.Date <= 0) continue;
             if (_opt.FilterVol && (b.Volume <= 0 || b.Money <= 0)) continue;
-            var bar = b.Date;
-            if (_opt.TimeAdjSave) bar += _opt.TimeAdjSaveSecs;
-            var dt = VbCompat.FromTimeT(bar);
+            var date = b.Date;
+            if (_opt.TimeAdjSave) date += _opt.TimeAdjSaveSecs;
+            var dt = VbCompat.FromTimeT(date);
             var rec = new QlRec
             {
                 Open = (int)(b.Open * 1000f),
@@ -84,7 +84,7 @@ sealed class QianlongWriter : IBarWriter
 
             // The key is the bar time after the save adjustment, so a later bar with the same time
             // replaces the earlier record in place and keeps its position.
-            var key = bar.ToString();
+            var key = date.ToString();
             var cur = _time.Get(key);
             if (cur.Length > 0)
             {
@@ -119,7 +119,7 @@ sealed class QianlongWriter : IBarWriter
             BitConverter.GetBytes(r.Close).CopyTo(bytes, o + 16);
             BitConverter.GetBytes(r.Amount).CopyTo(bytes, o + 20);
             BitConverter.GetBytes(r.Volume).CopyTo(bytes, o + 24);
-            // X1..X3 left zero (already)
+            // Reserved1..Reserved3 stay zero
         }
 
         // Symbols shorter than two characters throw here; only SH, SZ and HK prefixes produce a

@@ -57,20 +57,20 @@ internal sealed class TdxWriter : IBarWriter
                 Close = b.Close,
                 Amount = b.Money,
             };
-            int d2 = dt.Month * 100 + dt.Day;
-            rec.Date2 = (short)d2;
+            int mmdd = dt.Month * 100 + dt.Day;
+            rec.Date = (short)mmdd;
             if (_opt.TdxNew)
             {
                 // In the new date format, year offset times 2048 plus MMDD is packed into a short,
                 // wrapping into the negative range. For 2010-03-15 that gives 6*2048+315 = 12603.
-                int nd = (dt.Year - 2004) * 2048 + d2;
+                int nd = (dt.Year - 2004) * 2048 + mmdd;
                 if (nd >= 32768) nd -= 65536;
-                rec.Date2 = (short)nd;
+                rec.Date = (short)nd;
             }
-            rec.Date3 = (short)(dt.Hour * 60 + dt.Minute);
-            var finl = b.Volume * _rate;
+            rec.Time = (short)(dt.Hour * 60 + dt.Minute);
+            var volume = b.Volume * _rate;
             // A scaled volume too large for an int is stored as 0.
-            rec.Volume = finl > 2147483647f ? 0 : (int)finl;
+            rec.Volume = volume > 2147483647f ? 0 : (int)volume;
 
             var keyStr = b.Date.ToString();
             var exist = _time.Get(keyStr);
@@ -126,20 +126,20 @@ internal sealed class TdxWriter : IBarWriter
     }
 
     /// <summary>
-    /// Pack 1 gives exactly 32 bytes per record, matching the file format. X is never assigned, so
-    /// it stays 0.
+    /// Pack 1 gives exactly 32 bytes per record, matching the file format. Reserved is never
+    /// assigned, so it stays 0.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     private struct TdxRec
     {
-        public short Date2;
-        public short Date3;
+        public short Date;
+        public short Time;
         public float Open;
         public float High;
         public float Low;
         public float Close;
         public float Amount;
         public int Volume;
-        public int X;
+        public int Reserved;
     }
 }
