@@ -79,8 +79,8 @@ sealed class QianlongWriter : IBarWriter
             var am = b.Money / 100f;
             // Amount is stored in units of 100 of Money; anything above int range is written as 0
             // instead of wrapping.
-            rec.Amount = am > 2147483647f ? 0 : (int)am;
-            rec.Volume = b.Volume > 2147483647f ? 0 : (int)b.Volume;
+            rec.Amount = am > int.MaxValue ? 0 : (int)am;
+            rec.Volume = b.Volume > int.MaxValue ? 0 : (int)b.Volume;
 
             // The key is the bar time after the save adjustment, so a later bar with the same time
             // replaces the earlier record in place and keeps its position.

@@ -70,7 +70,7 @@ internal sealed class TdxWriter : IBarWriter
             rec.Time = (short)(dt.Hour * 60 + dt.Minute);
             var volume = b.Volume * _rate;
             // A scaled volume too large for an int is stored as 0.
-            rec.Volume = volume > 2147483647f ? 0 : (int)volume;
+            rec.Volume = volume > int.MaxValue ? 0 : (int)volume;
 
             var keyStr = b.Date.ToString();
             var exist = _time.Get(keyStr);
