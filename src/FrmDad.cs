@@ -22,9 +22,9 @@ internal sealed class FrmDad : Form
     internal readonly Label lblTitle = new() { AutoSize = true, Font = new Font(UiText.FontName, 12F, FontStyle.Bold) };
     internal readonly Label lblStatus = new();
     private readonly Label lblNoteTdx = new() { Text = UiText.NoteTdx, AutoSize = true };
-    private readonly Label lblPre = new() { Text = UiText.WeeklyPre, AutoSize = true };
-    internal readonly Label lblWeek = new() { Text = UiText.WeeklyWeek, AutoSize = true };
-    internal readonly Label lblMonth = new() { Text = UiText.WeeklyMonth, AutoSize = true };
+    private readonly Label lblPre = new() { Text = UiText.HintPreDeal, AutoSize = true };
+    internal readonly Label lblWeek = new() { Text = UiText.HintWeek, AutoSize = true };
+    internal readonly Label lblMonth = new() { Text = UiText.HintMonth, AutoSize = true };
     internal readonly CheckBox chkNew = new() { AutoSize = true };
     private readonly CheckBox chkMulti = new() { Text = UiText.ComposeAs, AutoSize = true };
     internal readonly CheckBox chkDate = new() { Text = UiText.DateFilter, AutoSize = true };

@@ -115,9 +115,9 @@ internal static class UiText
     public const string TitleTo = "soldevik wdz 转 ";
 
     // --- 被开启选项的提示句 ---
-    public const string WeeklyPre = "已开启选项：文件预处理";
-    public const string WeeklyWeek = "已开启选项：合并为周线";
-    public const string WeeklyMonth = "已开启选项：合并为月线";
+    public const string HintPreDeal = "已开启选项：文件预处理";
+    public const string HintWeek = "已开启选项：合并为周线";
+    public const string HintMonth = "已开启选项：合并为月线";
 
     public const string LoginChecking = "正在验证用户...";
 
