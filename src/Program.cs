@@ -19,9 +19,6 @@ static class Program
             return CliRunner.Run(cmd);
 
         ApplicationConfiguration.Initialize();
-        Application.SetHighDpiMode(HighDpiMode.DpiUnaware);
-        Application.EnableVisualStyles();
-        Application.SetCompatibleTextRenderingDefault(false);
         Application.Run(new FrmDad());
         return 0;
     }
