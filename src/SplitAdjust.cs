@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-
 /*
  * Split/issue adjustment of bar prices.
  *
