@@ -158,8 +158,7 @@ internal static class VbCompat
                 case 'M':
                     // M means minutes when it follows H, even across spaces and colons. "HH:MM"
                     // gives minutes, while "YY-MM" gives the month.
-                    var isMinute = i > 0 && (char.ToUpperInvariant(picture[i - 1]) == 'H' ||
-                                             (i > 1 && char.ToUpperInvariant(picture[i - 1]) == 'H'));
+                    var isMinute = i > 0 && char.ToUpperInvariant(picture[i - 1]) == 'H';
                     if (!isMinute)
                     {
                         for (var j = i - 1; j >= 0; j--)
