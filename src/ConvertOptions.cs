@@ -3,10 +3,10 @@ using System.Collections.Generic;
 
 namespace BeldaNor
 {
-    /// <summary>数据转换窗各项参数 (START_ANYSDAY)，运行时状态。</summary>
+    /// <summary>数据转换窗各项参数，运行时状态。</summary>
     internal sealed class ConvertOptions
     {
-        // 15 个普通复选项（ini[START_ANYSDAY] 同名键位）
+        // 15 个选项菜单的开关（设置中 mnuOpt 开头的同名键）
         public bool FilterVol;
         /// <summary>
         /// InsertEnd and Insert default to on, unlike the other switches, which start off.
@@ -37,7 +37,7 @@ namespace BeldaNor
         public int   TimeAdjSecs;
         public int   TimeAdjSaveSecs;
 
-        // 分时合并/按年分开
+        // 复权、日期段与自选股
         public int    SplitMode;
         public bool   SplitDate;
         public bool   DateFilter;
@@ -53,15 +53,15 @@ namespace BeldaNor
         public bool SrcUtf8;
         public bool DstUtf8;
 
-        // 保留未知的 ini 键，避免回写 tdx.ini 时抹掉用户配置。
+        // 命令行与 wsPara.txt 的全部原始键值，包括未处理的键。
         public readonly Dictionary<string, string> Extra = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
-        // 公式选项卡/脚本路径
+        // 自选股文件、合成分钟数与代码筛选
         public string MyStocksPath = "";
         public string MultiMinText = "15";
         public string CodeFilter = "*";
 
-        // 公式类内部设置页
+        // 其他设置
         public int ForeColor = 0xC08000;
         public int NewQl = 1;
         public int NewTdx = 1;
@@ -73,7 +73,7 @@ namespace BeldaNor
         public bool DayCheckedAmount = true;
         public bool DayCheckedNoDayDel = true;
 
-        // 数据文件预处理复选
+        // 启动时登录、分钟合成与文件大小
         public bool   LogOn;
         public bool   MultiMin;
         public int    OptFileSize = 4096000;

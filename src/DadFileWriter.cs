@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 namespace BeldaNor;
 
 /// <summary>
-/// 将 DAT 1/5/minute 写入 TDX .dat 文件。
+/// 将日线、5分钟或1分钟数据写入大智慧 DAD 文件。
 /// </summary>
 sealed class DadFileWriter : IBarWriter
 {

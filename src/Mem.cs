@@ -53,7 +53,7 @@ namespace BeldaNor
         /// </summary>
         public int GetInt(string name, int def = 0) => int.TryParse(Get(name), out int v) ? v : def;
         public int RecLen;
-        public byte[] RawBody = System.Array.Empty<byte>(); // 解密后的原始字段
+        public byte[] RawBody = System.Array.Empty<byte>(); // 服务器的原始应答
         public int MinLen = 16;
         public int PowerLen = 20;
         public string InsertStr = "";

@@ -8,7 +8,7 @@ using System.Text.Json.Serialization;
 namespace BeldaNor;
 
 /// <summary>
-/// 将 GUI 设置保存到 %AppData%\wstock.net\beldaNor\settings.json（优先）；
+/// 将 GUI 设置保存到 %AppData%\meldezo.net\beldaNor\settings.json（优先）；
 /// 若不存在则兼容读取旧版 VB 设置。
 /// </summary>
 internal static class UserStore
