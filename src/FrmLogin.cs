@@ -28,12 +28,12 @@ internal sealed class FrmLogin : Form
         // Scaling is off, so the fixed pixel layout below stays as placed at any DPI.
         AutoScaleMode = AutoScaleMode.None;
 
-        var label1 = new Label { Text = UiText.User, Location = new Point(12, 16), AutoSize = true };
+        var lblUser = new Label { Text = UiText.User, Location = new Point(12, 16), AutoSize = true };
         txtUser.Location = new Point(96, 13);
         txtUser.Size = new Size(168, 24);
         txtUser.Text = user;
 
-        var label2 = new Label { Text = UiText.Pass, Location = new Point(12, 48), AutoSize = true };
+        var lblPass = new Label { Text = UiText.Pass, Location = new Point(12, 48), AutoSize = true };
         txtPass.Location = new Point(96, 45);
         txtPass.Size = new Size(168, 24);
         txtPass.UseSystemPasswordChar = true;
@@ -52,7 +52,7 @@ internal sealed class FrmLogin : Form
 
         // Each label is added just before its text box, so the label's & key moves focus into that
         // box.
-        Controls.AddRange(new Control[] { label1, txtUser, label2, txtPass, btnOk, btnCancel, btnFree });
+        Controls.AddRange(new Control[] { lblUser, txtUser, lblPass, txtPass, btnOk, btnCancel, btnFree });
         AcceptButton = btnOk;
         CancelButton = btnCancel;
     }
